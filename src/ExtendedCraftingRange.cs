@@ -102,11 +102,9 @@ public class ExtendedCraftingRange : BaseUnityPlugin
                 // Update build radius
                 if (originalWorkbenchBuild.TryGetValue(station, out float origBuild))
                 {
-                    // This stores base times multiplier in m_rangeBuild, while the
-                    // GetStationBuildRange postfix multiplies again on read. With base 20 and
-                    // multiplier 2, the range after a settings change reads 80, against 40 after
-                    // Start.
-                    station.m_rangeBuild = origBuild * workbenchRangeMultiplier.Value;
+                    // Keep the base, as Start does: the GetStationBuildRange postfix applies the
+                    // multiplier on read.
+                    station.m_rangeBuild = origBuild;
                 }
                 
                 // Update discover radius

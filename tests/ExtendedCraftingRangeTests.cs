@@ -62,6 +62,25 @@ public class ExtendedCraftingRangeTests
     }
 
     [Fact]
+    public void SettingsChangeRescalesAStartedWorkbenchFromItsBase()
+    {
+        var workbench = Host.Place("$piece_workbench");
+        try
+        {
+            Set("Workbench Settings", "Build Range Multiplier", "3");
+            Assert.Equal(60f, workbench.GetStationBuildRange());
+            Assert.Equal(60f, Marker(workbench));
+            Set("Workbench Settings", "Spawnblock Range Multiplier", "3");
+            Assert.Equal(30f, workbench.m_discoverRange);
+        }
+        finally
+        {
+            Set("Workbench Settings", "Build Range Multiplier", "2");
+            Set("Workbench Settings", "Spawnblock Range Multiplier", "2");
+        }
+    }
+
+    [Fact]
     public void RoofNeedIsDroppedAtTheDefaultSettings()
     {
         foreach (string name in Names) Assert.True(Host.Place(name).CheckUsable(Player, false));
