@@ -126,6 +126,7 @@ public class ExtendedCraftingRange : BaseUnityPlugin
     // Store original range values
     private static Dictionary<CraftingStation, float> originalWorkbenchBuild = new Dictionary<CraftingStation, float>();
     private static Dictionary<CraftingStation, float> originalWorkbenchDiscover = new Dictionary<CraftingStation, float>();
+    private static Dictionary<CraftingStation, bool> originalRoofRequirement = new Dictionary<CraftingStation, bool>();
 
     /// <summary>
     /// Records each workbench's unscaled ranges once, so later settings changes can always be
@@ -196,12 +197,17 @@ public class ExtendedCraftingRange : BaseUnityPlugin
     public static class Patch_DisableRoofRequirement
     {
         /// <summary>
-        /// Runs before the usability check so the roof flag is already cleared when it is read. The
-        /// flag is only ever set to false, so turning the setting back on does not restore the roof
-        /// need on a station that was already cleared.
+        /// Runs before the usability check so the roof flag is already set when it is read: cleared
+        /// while the station's setting is off, and the station's own need, recorded the first time it
+        /// is seen, while the setting is on.
         /// </summary>
         static void Prefix(CraftingStation __instance)
         {
+            if (!originalRoofRequirement.ContainsKey(__instance))
+            {
+                originalRoofRequirement[__instance] = __instance.m_craftRequireRoof;
+            }
+
             if ((__instance.m_name == "$piece_workbench" && !workbenchRoofRequirement.Value) ||
                 (__instance.m_name == "$piece_stonecutter" && !stonecutterRoofRequirement.Value) ||
                 (__instance.m_name == "$piece_forge" && !forgeRoofRequirement.Value) ||
@@ -209,6 +215,10 @@ public class ExtendedCraftingRange : BaseUnityPlugin
                 (__instance.m_name == "$piece_blackforge" && !blackForgeRoofRequirement.Value))
             {
                 __instance.m_craftRequireRoof = false;
+            }
+            else
+            {
+                __instance.m_craftRequireRoof = originalRoofRequirement[__instance];
             }
         }
     }

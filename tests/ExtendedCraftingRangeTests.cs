@@ -81,10 +81,23 @@ public class ExtendedCraftingRangeTests
     }
 
     [Fact]
-    public void RoofNeedIsDroppedAtTheDefaultSettings()
+    public void RoofNeedIsDroppedWhileTheSettingIsOffAndComesBackWhileItIsOn()
     {
         foreach (string name in Names) Assert.True(Host.Place(name).CheckUsable(Player, false));
         Assert.False(Host.Place("$piece_cauldron").CheckUsable(Player, false));
+
+        var forge = Host.Place("$piece_forge");
+        try
+        {
+            Assert.True(forge.CheckUsable(Player, false));
+            Set("Forge Settings", "Roof Requirement", "true");
+            Assert.False(forge.CheckUsable(Player, false));
+        }
+        finally
+        {
+            Set("Forge Settings", "Roof Requirement", "false");
+        }
+        Assert.True(forge.CheckUsable(Player, false));
     }
 
     [Fact]
